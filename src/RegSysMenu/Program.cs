@@ -126,7 +126,9 @@ namespace RegSysMenu {
                     }
                 } else {
                     try {
-                        Registry.ClassesRoot.DeleteSubKeyTree(subKey, true);
+                        foreach (var name in new[] { previewName, desktopName, compressName, appName }) {
+                            Registry.ClassesRoot.DeleteSubKeyTree(subKey + "\\" + name, false);
+                        }
                     } catch {
                     }
                 }

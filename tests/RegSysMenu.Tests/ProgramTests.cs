@@ -65,15 +65,19 @@ namespace RegSysMenu.Tests {
         }
 
         [Fact]
-        public void UnregisterRemovesAllItWrote() {
+        public void UnregisterRemovesAllItWroteAndKeepsOtherVerbs() {
+            Registry.ClassesRoot.CreateSubKey(Assoc + @"\.png\shell\Other").Close();
             Run(new[] { App });
             Run(new[] { App, "false" });
             foreach (var verb in Verbs) {
                 Assert.Null(Registry.LocalMachine.OpenSubKey(Store + @"\" + verb));
             }
             foreach (var ext in Exts) {
-                Assert.Null(Registry.ClassesRoot.OpenSubKey(Assoc + @"\." + ext + @"\shell"));
+                foreach (var name in new[] { "预览图片", "钉在桌面", "压缩图片", "OcrApp" }) {
+                    Assert.Null(Registry.ClassesRoot.OpenSubKey(Assoc + @"\." + ext + @"\shell\" + name));
+                }
             }
+            Assert.NotNull(Registry.ClassesRoot.OpenSubKey(Assoc + @"\.png\shell\Other"));
         }
 
         [Theory]
