@@ -32,13 +32,13 @@ namespace RegSysMenu {
             }
             var exeCmd = "\"" + exePath + "\" \"%1 ";
             var sub = new StringBuilder();
-            var orcTypes = new Dictionary<int, string>();
-            orcTypes.Add(0, "文本");
-            orcTypes.Add(1, "竖排");
-            orcTypes.Add(2, "表格");
-            orcTypes.Add(3, "公式");
-            orcTypes.Add(4, "翻译");
-            foreach (var m in orcTypes) {
+            var ocrTypes = new Dictionary<int, string>();
+            ocrTypes.Add(0, "文本");
+            ocrTypes.Add(1, "竖排");
+            ocrTypes.Add(2, "表格");
+            ocrTypes.Add(3, "公式");
+            ocrTypes.Add(4, "翻译");
+            foreach (var m in ocrTypes) {
                 var name = "识别为" + m.Value;
                 var subKey = string.Format(ShellExtOcrMMenuFiles, name);
                 if (isReg) {
