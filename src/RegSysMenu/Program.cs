@@ -46,9 +46,9 @@ namespace RegSysMenu {
                             ?? Registry.LocalMachine.CreateSubKey(subKey)) {
                         key.SetValue("Icon", exePath);
                         key.SetValue("MUIVerb", name);
-                        using (var verbKey = key.CreateSubKey(@"Command")) {
-                            verbKey.SetValue("", exeCmd + m.Key + "\"");
-                            verbKey.Close();
+                        using (var commandKey = key.CreateSubKey(@"Command")) {
+                            commandKey.SetValue("", exeCmd + m.Key + "\"");
+                            commandKey.Close();
                         }
                         key.Close();
                     }
@@ -89,9 +89,9 @@ namespace RegSysMenu {
                             verbKey.SetValue("Icon", exePath);
                             verbKey.SetValue("MUIVerb", previewName);
                             verbKey.SetValue("Position", "1");
-                            using (var minKey = verbKey.CreateSubKey(@"Command")) {
-                                minKey.SetValue("", exeCmd + "10\"");
-                                minKey.Close();
+                            using (var commandKey = verbKey.CreateSubKey(@"Command")) {
+                                commandKey.SetValue("", exeCmd + "10\"");
+                                commandKey.Close();
                             }
                             verbKey.Close();
                         }
@@ -99,9 +99,9 @@ namespace RegSysMenu {
                             verbKey.SetValue("Icon", exePath);
                             verbKey.SetValue("MUIVerb", desktopName);
                             verbKey.SetValue("Position", "1");
-                            using (var minKey = verbKey.CreateSubKey(@"Command")) {
-                                minKey.SetValue("", exeCmd + "11\"");
-                                minKey.Close();
+                            using (var commandKey = verbKey.CreateSubKey(@"Command")) {
+                                commandKey.SetValue("", exeCmd + "11\"");
+                                commandKey.Close();
                             }
                             verbKey.Close();
                         }
@@ -109,9 +109,9 @@ namespace RegSysMenu {
                             verbKey.SetValue("Icon", exePath);
                             verbKey.SetValue("MUIVerb", compressName);
                             verbKey.SetValue("Position", "1");
-                            using (var minKey = verbKey.CreateSubKey(@"Command")) {
-                                minKey.SetValue("", exeCmd + "12\"");
-                                minKey.Close();
+                            using (var commandKey = verbKey.CreateSubKey(@"Command")) {
+                                commandKey.SetValue("", exeCmd + "12\"");
+                                commandKey.Close();
                             }
                             verbKey.Close();
                         }
