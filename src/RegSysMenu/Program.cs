@@ -7,7 +7,7 @@ using System.Windows.Forms;
 
 namespace RegSysMenu {
     class Program {
-        static readonly string ShellExtOcrMMenuFiles = @"SOFTWARE\Microsoft\Windows\CurrentVersion\Explorer\CommandStore\shell\{0}";
+        static readonly string ShellExtOcrMenuFiles = @"SOFTWARE\Microsoft\Windows\CurrentVersion\Explorer\CommandStore\shell\{0}";
 
         static void Main(string[] args) {
             if (args.Length > 0) {
@@ -40,7 +40,7 @@ namespace RegSysMenu {
             ocrTypes.Add(4, "翻译");
             foreach (var m in ocrTypes) {
                 var name = "识别为" + m.Value;
-                var subKey = string.Format(ShellExtOcrMMenuFiles, name);
+                var subKey = string.Format(ShellExtOcrMenuFiles, name);
                 if (isReg) {
                     using (var key = Registry.LocalMachine.OpenSubKey(subKey, true)
                             ?? Registry.LocalMachine.CreateSubKey(subKey)) {
@@ -61,7 +61,7 @@ namespace RegSysMenu {
                 }
             }
             try {
-                Registry.LocalMachine.DeleteSubKeyTree(string.Format(ShellExtOcrMMenuFiles, "识别为图片"), false);
+                Registry.LocalMachine.DeleteSubKeyTree(string.Format(ShellExtOcrMenuFiles, "识别为图片"), false);
             } catch {
             }
             if (isReg && sub.Length <= 0) {
